@@ -1,0 +1,60 @@
+namespace Welsabex.Properties {
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Welsabex {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Welsabex() {
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Welsabex.Properties.Welsabex", typeof(Welsabex).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        internal static string lnkSignUpHere {
+            get {
+                return ResourceManager.GetString("lnkSignUpHere", resourceCulture);
+            }
+        }
+        
+        internal static string msgGetRtmpFailed {
+            get {
+                return ResourceManager.GetString("msgGetRtmpFailed", resourceCulture);
+            }
+        }
+        
+        internal static string msgGetRtmpFailed1 {
+            get {
+                return ResourceManager.GetString("msgGetRtmpFailed1", resourceCulture);
+            }
+        }
+        
+        internal static string WelsabexProps {
+            get {
+                return ResourceManager.GetString("WelsabexProps", resourceCulture);
+            }
+        }
+    }
+}
