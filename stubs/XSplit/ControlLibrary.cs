@@ -2,7 +2,6 @@
 // controls that a plug-in's dialog sets up, and calls the plug-in's overrides where XSplit calls them.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Net;
 using System.Resources;
@@ -108,7 +107,6 @@ namespace XSplit.ControlLibrary
                 if (vec.ShowDialog(this) == DialogResult.OK)
                     _bufferSize = vec.numBuffer.Value;
             };
-            lnkSignUpHere.LinkClicked += delegate { Process.Start(SignUpLinkUrl); };
             btnOK.Click += delegate
             {
                 if (OnBeforeValidate())
@@ -325,6 +323,7 @@ namespace XSplit.ControlLibrary
             btnReset.Click += delegate { InitFields(true); };
             btnOK.DialogResult = DialogResult.OK;
             Controls.Add(ChannelPropsForm1.Row(null, "Buffer size:", numBuffer, numBuffer2, btnReset, btnOK));
+            ClientSize = Controls[0].PreferredSize;
         }
 
         protected override void OnLoad(EventArgs e)
