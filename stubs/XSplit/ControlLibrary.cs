@@ -27,6 +27,7 @@ namespace XSplit.ControlLibrary
         protected Button btnCancel, btnOK, btnDeleteChannel;
         private TextBox txtUsername, txtPassword;
         private Panel pnlLogin;
+        private FlowLayoutPanel _root;
         private decimal _bufferSize = VideoEncodingConfig.DefaultBuffer;
 
         protected string _serviceName;
@@ -69,18 +70,17 @@ namespace XSplit.ControlLibrary
                 Row(null, "RTMP URL:", txtRtmpUrl = Make<TextBox>("txtRtmpUrl", "")), Row(null, "Stream name:", txtStreamName = Make<TextBox>("txtStreamName", "")),
                 Row(null, "Flash user agent:", cboFlashUserAgent2 = Make<ComboBox>("cboFlashUserAgent2", "")),
                 Row(null, "", lblIngest = Make<Label>("lblIngest", "Ingest server:"), cboIngest = Make<ComboBox>("cboIngest", "")));
-            grpVideoEncoding = Group("grpVideoEncoding", "Video encoding",
-                Flow(null, FlowDirection.LeftToRight, pnlNConfigure = Row("pnlNConfigure", "Encoding:", btnConfigure),
+            FlowLayoutPanel videoRows = Flow(null, FlowDirection.LeftToRight, pnlNConfigure = Row("pnlNConfigure", "Encoding:", btnConfigure),
                     pnlNQuality = Row("pnlNQuality", "Mode:", cboMode = Make<ComboBox>("cboMode", "")),
                     pnlNBuffer = Row("pnlNBuffer", "Max bitrate:", numMaxBitrate2 = Number("numMaxBitrate2", 2500)),
                     pnlBwTest = Row("pnlBwTest", "Bandwidth test:", txtnumBitrate = Make<TextBox>("txtnumBitrate", ""), numMaxBitrate = Number("numMaxBitrate", 2500),
                         pictureBox2 = new PictureBox { Name = "pictureBox2", Size = new Size(16, 16) }),
                     pnlNResolution = Row("pnlNResolution", "Resolution"), pnlNPreset = Row("pnlNPreset", "Preset"), pnlNFPS = Row("pnlNFPS", "Frame rate"),
-                    pnlNMaxKeyint = Row("pnlNMaxKeyint", "Keyframe interval"), pnlStrictCBR = Row("pnlStrictCBR", "Strict CBR"), pnlNExtra = Row("pnlNExtra", "Extra options")));
-            FlowLayoutPanel videoRows = (FlowLayoutPanel)grpVideoEncoding.Controls[0].Controls[0];
+                    pnlNMaxKeyint = Row("pnlNMaxKeyint", "Keyframe interval"), pnlStrictCBR = Row("pnlStrictCBR", "Strict CBR"), pnlNExtra = Row("pnlNExtra", "Extra options"));
             videoRows.AutoSize = false;
             videoRows.WrapContents = true;
             videoRows.Size = new Size(640, 150);
+            grpVideoEncoding = Group("grpVideoEncoding", "Video encoding", videoRows);
             grpAudioEncoding = Group("grpAudioEncoding", "Audio encoding", Row(null, "Codec:", cboAudioCodec = Make<ComboBox>("cboAudioCodec", "")),
                 Row(null, "Format:", cboAudioFormat = Make<ComboBox>("cboAudioFormat", "")), Row(null, "Bitrate:", cboAudioBitrate = Make<ComboBox>("cboAudioBitrate", "")));
             grpNetworkConnection = Group("grpNetworkConnection", "Network connection", Row(null, "Adapter:", cboAdapter = Make<ComboBox>("cboAdapter", "")));
@@ -88,17 +88,17 @@ namespace XSplit.ControlLibrary
             pnlMainBorder.BorderStyle = BorderStyle.FixedSingle;
             flpStreamDelay = Row("flpStreamDelay", "Stream delay (s):", numStreamDelay = Number("numStreamDelay", 0));
             flpMultitrack = Row("flpMultitrack", "Multitrack audio", pbMultitrack = new PictureBox { Name = "pbMultitrack", Size = new Size(16, 16) });
-            Controls.Add(Flow(null, FlowDirection.TopDown, grpChannel, grpChannelCustom, pnlMainBorder,
+            _root = Flow(null, FlowDirection.TopDown, grpChannel, grpChannelCustom, pnlMainBorder,
                 chkRecordStream = Make<CheckBox>("chkRecordStream", "Record the stream locally"), flpStreamDelay, flpMultitrack,
                 lnkSignUpHere = Make<LinkLabel>("lnkSignUpHere", "Sign up"), lblVersion = Make<Label>("lblVersion", "v" + GetType().Assembly.GetName().Version),
-                Row(null, "", btnOK = Make<Button>("btnOK", "OK"), btnCancel = Make<Button>("btnCancel", "Cancel"), btnDeleteChannel = Make<Button>("btnDeleteChannel", "Delete channel"))));
-            Controls[0].Dock = DockStyle.Fill;
-            ((ScrollableControl)Controls[0]).AutoScroll = true;
+                Row(null, "", btnOK = Make<Button>("btnOK", "OK"), btnCancel = Make<Button>("btnCancel", "Cancel"), btnDeleteChannel = Make<Button>("btnDeleteChannel", "Delete channel")));
+            _root.Dock = DockStyle.Fill;
+            _root.AutoScroll = true;
+            Controls.Add(_root);
             Controls.Add(pictureBox1);
 
             txtUsername.TextChanged += delegate { StreamAuth.username = txtUsername.Text; };
             txtPassword.TextChanged += delegate { StreamAuth.password = txtPassword.Text; };
-            txtUsername.Leave += delegate { if (FetchChannelsOnUsernameInput) FetchChannels2(); };
             btnRefresh.Click += delegate { FetchChannels2(); };
             btnConfigure.Click += delegate
             {
@@ -147,7 +147,7 @@ namespace XSplit.ControlLibrary
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            Size fit = Controls[0].PreferredSize; // the whole dialog, as far as the screen allows
+            Size fit = _root.PreferredSize; // the whole dialog, as far as the screen allows
             ClientSize = new Size(pictureBox1.Width + fit.Width + 20, Math.Min(fit.Height, Screen.PrimaryScreen.WorkingArea.Height - 40));
             Text = GetLocalizedText(Name, Text);
             Localize(Controls);

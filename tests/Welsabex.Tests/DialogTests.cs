@@ -63,15 +63,21 @@ namespace Welsabex.Tests
             }
         }
 
-        [Fact]
-        public void NoServiceAnsweringGivesUnexpectedResult()
+        // signs alice in and gives the message shown, checking that the channel is refused too
+        internal static string SignInError(string password)
         {
             WelsabexProps props = new WelsabexProps();
             props.StreamAuth.username = "alice";
-            props.StreamAuth.password = "secret1";
+            props.StreamAuth.password = password;
             string rtmpUrl, streamName;
-            ShowMessageException ex = Assert.Throws<ShowMessageException>(() => props.StreamAuth.GetRtmp(out rtmpUrl, out streamName));
-            Assert.Equal("Welsabex.tv service returned an unexpected result.", ex.Message);
+            Assert.False(props.StreamAuth.CheckRtmp());
+            return Assert.Throws<ShowMessageException>(() => props.StreamAuth.GetRtmp(out rtmpUrl, out streamName)).Message;
+        }
+
+        [Fact]
+        public void NoServiceAnsweringGivesUnexpectedResult() // no API stand-in runs for this class
+        {
+            Assert.Equal("Welsabex.tv service returned an unexpected result.", SignInError("secret1"));
         }
     }
 }

@@ -70,13 +70,7 @@ namespace Welsabex.Tests
         [Fact]
         public void WrongPasswordGivesServiceError()
         {
-            WelsabexProps props = new WelsabexProps();
-            props.StreamAuth.username = "alice";
-            props.StreamAuth.password = "wrong";
-            string rtmpUrl, streamName;
-            ShowMessageException ex = Assert.Throws<ShowMessageException>(() => props.StreamAuth.GetRtmp(out rtmpUrl, out streamName));
-            Assert.Equal("Request to Welsabex.tv returned an error: Invalid username or password.", ex.Message);
-            Assert.False(props.StreamAuth.CheckRtmp());
+            Assert.Equal("Request to Welsabex.tv returned an error: Invalid username or password.", DialogTests.SignInError("wrong"));
         }
 
         [Fact]
