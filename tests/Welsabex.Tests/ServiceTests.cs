@@ -17,7 +17,6 @@ namespace Welsabex.Tests
 
         public ApiFixture()
         {
-            SetViews(12);
             _server = new WelsabexApiServer(WelsabexApiServer.DefaultPrefix, AccountsFile);
         }
 
