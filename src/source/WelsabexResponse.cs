@@ -18,7 +18,7 @@ namespace Welsabex
         public static string Get(HttpWebRequest webRequest)
         {
             StreamReader sr = null;
-            string html_content = "";
+            string content = "";
             Stream stream = null;
             WebResponse response = null;
             try
@@ -27,7 +27,7 @@ namespace Welsabex
                 response = webRequest.GetResponse();
                 stream = response.GetResponseStream();
                 sr = new StreamReader(stream);
-                html_content = sr.ReadToEnd();
+                content = sr.ReadToEnd();
             }
             catch
             {
@@ -45,7 +45,7 @@ namespace Welsabex
                 }
                 catch { }
             }
-            return html_content;
+            return content;
         }
     }
 
